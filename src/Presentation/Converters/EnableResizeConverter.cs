@@ -1,0 +1,23 @@
+using System;
+using System.Globalization;
+using System.Windows;
+using System.Windows.Data;
+
+namespace Shared.Presentation.Converters
+{
+    public class EnableResizeConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            // Every mode except NoResize, including CanMinimize, yields true. A null or
+            // non-ResizeMode value throws on the cast.
+            var mode = (ResizeMode)value;
+            return mode == ResizeMode.NoResize ? false : true;
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            throw new NotImplementedException();
+        }
+    }
+}
