@@ -10,10 +10,14 @@ namespace Shared.Commands
         private readonly Func<object, bool> m_CanExecute;
 
         /// <summary>
-        /// Nothing in this class raises this event, so bound controls never re-query CanExecute
-        /// through it.
+        /// Routed through CommandManager.RequerySuggested, so bound controls re-query CanExecute
+        /// whenever WPF suggests it.
         /// </summary>
-        public event EventHandler CanExecuteChanged;
+        public event EventHandler CanExecuteChanged
+        {
+            add { CommandManager.RequerySuggested += value; }
+            remove { CommandManager.RequerySuggested -= value; }
+        }
 
         /// <summary>
         /// Initializes a new instance of <see cref="DelegateCommand"/>.

@@ -11,14 +11,18 @@ namespace Shared.DataModel
     public abstract class DataModelIO
     {
         /// <summary>
-        /// Returns false on any failure and drops the exception. A bare file name has an empty
-        /// directory part, CreateDirectory throws on it, and Save returns false.
+        /// Returns false on any failure and drops the exception. A bare file name is saved in the
+        /// working directory.
         /// </summary>
         public bool Save(string path)
         {
             try
             {
-                Directory.CreateDirectory(Path.GetDirectoryName(path));
+                var directory = Path.GetDirectoryName(path);
+                if (!string.IsNullOrEmpty(directory))
+                {
+                    Directory.CreateDirectory(directory);
+                }
 
                 using (var stream = File.Create(path))
                 {

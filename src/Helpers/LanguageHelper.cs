@@ -1,4 +1,3 @@
-using Shared.DataModel.News;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -47,9 +46,10 @@ namespace Shared.Helpers
 
 
             var document = new XmlDocument();
-            // The stream opened here is never disposed, so the file stays open until the stream is
-            // finalized.
-            document.Load(File.OpenRead(FileHelper.GameLanguageSettingsFilePath));
+            using (var stream = File.OpenRead(FileHelper.GameLanguageSettingsFilePath))
+            {
+                document.Load(stream);
+            }
 
             var node = document.SelectSingleNode("/save/region[@id='Config']/node[@id='root']/children/node[@id='ConfigEntry']/attribute[@id='Value']");
 

@@ -1,5 +1,4 @@
 using DbgHelper;
-using Shared.DataModel.Queurious;
 using Shared.Helpers;
 using System;
 using System.Collections.Generic;
@@ -28,6 +27,13 @@ namespace Shared.Helpers
         bool m_UsingTestEnv;
 
         Task m_DownloadTask;
+
+        /// <summary>
+        /// Where the file manifests are served: base/version/platform.xml, and
+        /// base/test/version/platform.xml in the test environment.
+        /// </summary>
+        public static string s_ManifestUrl = "https://installer-manifest.example/";
+
         public ModsDetecter(string gameVersion, string platform, bool usingTestEnv)
         {
             m_UsingTestEnv = usingTestEnv;
@@ -211,11 +217,11 @@ namespace Shared.Helpers
                 File.Delete(m_ReferenceFile);
             }
 
-            var url = "https://installer-manifest.example/";
+            var url = s_ManifestUrl;
             if (m_UsingTestEnv)
-                url = Path.Combine( "https://installer-manifest.example/", "test", m_GameVersion, $"{m_Platform}.xml");
+                url = Path.Combine(s_ManifestUrl, "test", m_GameVersion, $"{m_Platform}.xml");
             else
-                url = Path.Combine("https://installer-manifest.example/", m_GameVersion, $"{m_Platform}.xml");
+                url = Path.Combine(s_ManifestUrl, m_GameVersion, $"{m_Platform}.xml");
 
             Shared.Helpers.WebHelpers.DownloadFile(url, m_ReferenceFile, 10000);
 

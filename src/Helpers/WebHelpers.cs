@@ -2,7 +2,6 @@ using System;
 using System.Net;
 using Newtonsoft.Json;
 using SDL2;
-using Shared.DataModel.Queurious;
 using Shared.DataModel.Settings;
 
 namespace Shared.Helpers

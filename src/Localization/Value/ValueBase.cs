@@ -1,3 +1,4 @@
+using System.Globalization;
 using Shared.Localization.Target;
 
 namespace Shared.Localization.Value
@@ -20,9 +21,19 @@ namespace Shared.Localization.Value
             Property.SetValue(GetValue());
         }
 
+        /// <summary>
+        /// The target's converter, when it has one, turns the text into the property's type.
+        /// </summary>
         public object GetValue()
         {
-            return GetLocalizedValue();
+            var value = GetLocalizedValue();
+
+            if (Property.Converter == null)
+            {
+                return value;
+            }
+
+            return Property.Converter.Convert(value, Property.GetValueType(), Property.ConverterParameter, CultureInfo.CurrentCulture);
         }
 
         protected abstract object GetLocalizedValue();

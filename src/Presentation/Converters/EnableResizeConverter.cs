@@ -9,10 +9,10 @@ namespace Shared.Presentation.Converters
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            // Every mode except NoResize, including CanMinimize, yields true. A null or
-            // non-ResizeMode value throws on the cast.
+            // Only CanResize and CanResizeWithGrip yield true. A null or non-ResizeMode value
+            // throws on the cast.
             var mode = (ResizeMode)value;
-            return mode == ResizeMode.NoResize ? false : true;
+            return mode == ResizeMode.CanResize || mode == ResizeMode.CanResizeWithGrip;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
