@@ -32,8 +32,10 @@ namespace Shared.Helpers.SDL2
             }
 
             var instanceId = SDL.SDL_JoystickInstanceID(SDL.SDL_GameControllerGetJoystick(handle));
+            // SDL may announce a controller twice; the second open only added a reference.
             if (m_Controllers.ContainsKey(instanceId))
             {
+                SDL.SDL_GameControllerClose(handle);
                 return;
             }
 
