@@ -11,9 +11,10 @@ namespace Shared.Extensions
 
             foreach (var file in files)
             {
-                // The entry name is the file path relative to the root. For example, root C:\logs
-                // and file C:\logs\a\b.txt give a\b.txt, whether or not the root ends in a separator.
-                archive.CreateEntryFromFile(file, Path.GetRelativePath(path, file), CompressionLevel.Fastest);
+                // The entry name is the file path relative to the root, with '/' between folders.
+                // For example, root C:\logs and file C:\logs\a\b.txt give a/b.txt, whether or not
+                // the root ends in a separator.
+                archive.CreateEntryFromFile(file, Path.GetRelativePath(path, file).Replace(Path.DirectorySeparatorChar, '/'), CompressionLevel.Fastest);
             }
         }
 

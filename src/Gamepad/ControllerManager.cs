@@ -426,6 +426,8 @@ namespace Shared.Gamepad
                 OnControllerRemoved(controller);
             }
 
+            SDL2Helper.Controllers.OnAdded -= OnControllerAdded;
+            SDL2Helper.Controllers.OnRemoved -= OnControllerRemoved;
             m_SDLTicker.Dispose();
         }
 

@@ -33,7 +33,7 @@ namespace Shared.Helpers
                     {
                         ArgumentList = {"/dontskip", "/whql:off", "/64bit", "/x", path}
                     };
-                    var process = Process.Start(startInfo);
+                    using var process = Process.Start(startInfo);
                     if (process == null)
                     {
                         LogHelper.Write(eLogLevel.Error, "Failed to generate the dxdiag report for unknown reason");

@@ -12,6 +12,7 @@ namespace Shared.Tests
         [Fact]
         public void PreferencesSavedAreLoadedByANewInstance()
         {
+            Directory.CreateDirectory(Path.GetDirectoryName(Preferences.DefaultFilePath));
             File.Delete(Preferences.DefaultFilePath);
             var saved = new Preferences
             {

@@ -49,9 +49,8 @@ namespace Shared.Localization.Target
                 return true;
             }
 
-            var node = obj as DependencyPropertyTarget;
-            // Matches only a DependencyPropertyTarget on the same object whose property is the
-            // same reference.
+            var node = obj as PropertyTargetBase;
+            // Matches a target on the same object whose property is the same reference.
             return node != null && ReferenceEquals(TargetObject, node.TargetObject) && TargetProperty == node.TargetProperty;
         }
 
