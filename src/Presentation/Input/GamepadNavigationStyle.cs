@@ -17,7 +17,7 @@ namespace Shared.Presentation.Input
         DependencyProperty.RegisterAttached("GamepadFocusVisualStyle", typeof(Style), typeof(GamepadNavigationStyle), new FrameworkPropertyMetadata((PropertyChangedCallback)null));
 
         public static Style GetGamepadFocusVisualStyle(DependencyObject element) => (Style)element.GetValue(GamepadFocusVisualStyleProperty);
-        public static void SetGamepadFocusVisualStyle(DependencyObject element, Style value) => element.SetValue(GamepadFocusVisualStyleProperty, (object)value);
+        public static void SetGamepadFocusVisualStyle(DependencyObject element, Style value) => element.SetValue(GamepadFocusVisualStyleProperty, value);
         public static void ClearGamepadFocusVisualStyle(DependencyObject element) => element.ClearValue(GamepadFocusVisualStyleProperty);
 
         
@@ -27,20 +27,19 @@ namespace Shared.Presentation.Input
         /// </summary>
         public sealed class FocusVisualAdorner : Adorner
         {
-            private readonly UIElement m_AdorderChild;
+            private readonly UIElement m_AdornerChild;
 
             public FocusVisualAdorner(UIElement adornedElement, Style focusVisualStyle)
             : base(adornedElement)
             {
-                var child = new Control() { Style = focusVisualStyle };
-                this.m_AdorderChild = (UIElement)child;
+                m_AdornerChild = new Control() { Style = focusVisualStyle };
                 // Clipping keeps the highlight inside the adorner's bounds.
-                this.IsClipEnabled = true;
+                IsClipEnabled = true;
                 // Not hit-testable and disabled, so the highlight never takes mouse input or
                 // focus.
-                this.IsHitTestVisible = false;
-                this.IsEnabled = false;
-                this.AddVisualChild((Visual)this.m_AdorderChild);
+                IsHitTestVisible = false;
+                IsEnabled = false;
+                AddVisualChild(m_AdornerChild);
             }
 
             /// <summary>
@@ -52,24 +51,23 @@ namespace Shared.Presentation.Input
             {
                 // The incoming constraint is ignored. The child is sized to the adorned element's
                 // render size, so the highlight matches the element.
-                Size renderSize = this.AdornedElement.RenderSize;
-                constraint = renderSize;
-                ((UIElement)this.GetVisualChild(0)).Measure(constraint);
+                Size renderSize = AdornedElement.RenderSize;
+                ((UIElement)GetVisualChild(0)).Measure(renderSize);
                 return renderSize;
             }
 
             protected override Size ArrangeOverride(Size size)
             {
                 Size result = base.ArrangeOverride(size);
-                ((UIElement)this.GetVisualChild(0)).Arrange(new Rect(new Point(), result));
+                ((UIElement)GetVisualChild(0)).Arrange(new Rect(new Point(), result));
                 return result;
             }
 
             protected override Visual GetVisualChild(int index)
             {
                 if (index == 0)
-                    return (Visual)this.m_AdorderChild;
-                throw new ArgumentOutOfRangeException(nameof(index), (object)index, string.Empty);
+                    return m_AdornerChild;
+                throw new ArgumentOutOfRangeException(nameof(index), index, string.Empty);
             }
         }
     }
