@@ -21,7 +21,7 @@ namespace Shared.Gamepad
     /// </summary>
     public class ControllerManager : IDisposable
     {
-        private static ControllerManager m_Instance = null;
+        private static ControllerManager s_Instance = null;
         /// <summary>
         /// The instance is created on first access, but Initialize must run before anything touches
         /// the controller list.
@@ -30,12 +30,12 @@ namespace Shared.Gamepad
         {
             get
             {
-                if (m_Instance == null)
+                if (s_Instance == null)
                 {
-                    m_Instance = new ControllerManager();
+                    s_Instance = new ControllerManager();
                 }
 
-                return m_Instance;
+                return s_Instance;
             }
         }
 

@@ -8,7 +8,7 @@ namespace Shared.Helpers
 {
     public static class LogHelper
     {
-        private static readonly object m_WriteLock = new object();
+        private static readonly object s_WriteLock = new object();
 
         /// <summary>
         /// Reading FolderHelper.LogsFolder runs FolderHelper's static constructor before this path
@@ -20,7 +20,7 @@ namespace Shared.Helpers
         /// Level 2 has no entry. Any level missing from this table makes the indexer throw inside
         /// Write.
         /// </summary>
-        private static readonly IDictionary<eLogLevel, string> m_LogLevelString = new Dictionary<eLogLevel, string>
+        private static readonly IDictionary<eLogLevel, string> s_LogLevelString = new Dictionary<eLogLevel, string>
         {
             { eLogLevel.Verbose, "0" },
             { eLogLevel.Info, "1" },
@@ -31,7 +31,7 @@ namespace Shared.Helpers
         static LogHelper()
         {
             // Trims an oversized log once, at first use.
-            lock (m_WriteLock)
+            lock (s_WriteLock)
             {
                 var file = FileHelper.SafeGetFullPath(LogFilePath);
 
@@ -63,9 +63,9 @@ namespace Shared.Helpers
             // A format string without arguments still goes through string.Format, so literal
             // braces in the message throw.
             var logMessage = string.Format(message, args);
-            var timedMessage = string.Format("{0:d/M/yy hh:mm:ss} {1} {2}", DateTime.Now.ToLocalTime(), m_LogLevelString[level], logMessage);
+            var timedMessage = string.Format("{0:d/M/yy hh:mm:ss} {1} {2}", DateTime.Now.ToLocalTime(), s_LogLevelString[level], logMessage);
 
-            lock (m_WriteLock)
+            lock (s_WriteLock)
             {
                 // The size check runs before each append, under the same lock. The log is deleted
                 // outright, not truncated, once it passes the limit.
