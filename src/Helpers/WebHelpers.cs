@@ -1,8 +1,5 @@
 using System;
 using System.Net;
-using Newtonsoft.Json;
-using SDL2;
-using Shared.DataModel.Settings;
 
 namespace Shared.Helpers
 {

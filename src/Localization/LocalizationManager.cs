@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
-using System.Linq;
 using System.Windows;
 using Microsoft.VisualBasic.FileIO;
 using Shared.DataModel.Settings;

@@ -1,5 +1,4 @@
 // Stand-in for the outside DbgHelper library: reads the module list of a Windows minidump file.
-using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text;

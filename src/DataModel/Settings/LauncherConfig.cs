@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
 using Newtonsoft.Json;
-using Newtonsoft.Json.Converters;
-using Shared.Commands;
 using Shared.Helpers;
 
 namespace Shared.DataModel.Settings

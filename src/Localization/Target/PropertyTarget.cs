@@ -1,7 +1,6 @@
 using System;
 using System.Reflection;
 using System.Windows;
-using System.Windows.Threading;
 
 namespace Shared.Localization.Target
 {
