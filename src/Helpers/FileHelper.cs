@@ -38,7 +38,7 @@ namespace Shared.Helpers
         {
             try
             {
-                return System.IO.Path.GetFullPath(file);
+                return Path.GetFullPath(file);
             }
             catch (Exception) { }
 

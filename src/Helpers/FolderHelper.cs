@@ -70,7 +70,7 @@ namespace Shared.Helpers
 
         public static void OpenBG3InstallFolder()
         {
-            OpenInExplorer(Path.GetFullPath(Shared.Helpers.FolderHelper.DataFolder));
+            OpenInExplorer(Path.GetFullPath(DataFolder));
         }
 
         public static void OpenInExplorer(string path)

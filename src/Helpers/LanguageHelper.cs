@@ -18,10 +18,8 @@ namespace Shared.Helpers
             var result = new List<CultureInfo>();
             foreach (var file in files)
             {
-                string name = null;
                 try
                 {
-                    name = Path.GetFileNameWithoutExtension(file);
                     // The CultureInfo constructor throws for names .NET does not know. Such files
                     // are logged and skipped.
                     result.Add(new CultureInfo(Path.GetFileNameWithoutExtension(file)));

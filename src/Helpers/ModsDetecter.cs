@@ -48,9 +48,9 @@ namespace Shared.Helpers
             m_ExcludedFiles.AddRange(new List<string>{ "gog.ico", "goggame-galaxyFileList.ini", "goglog.ini", "Launch Baldur's Gate 3.lnk", "support.ico" });
             m_ExcludedPatterns.AddRange(new List<string> { @"^unins\d{3}.[a-z]{3}$", @"goggame-[0-9]+\.info", @"goggame-[0-9]+\.hashdb", @"goggame-[0-9]+\.ico" });
             if(usingTestEnv)
-                m_ReferenceFile = Path.Combine(Shared.Helpers.FolderHelper.CacheFolder, $"test_{gameVersion}_{platform}_manifest.xml");
+                m_ReferenceFile = Path.Combine(FolderHelper.CacheFolder, $"test_{gameVersion}_{platform}_manifest.xml");
             else
-                m_ReferenceFile = Path.Combine(Shared.Helpers.FolderHelper.CacheFolder, gameVersion + "_" + platform + "_manifest.xml");
+                m_ReferenceFile = Path.Combine(FolderHelper.CacheFolder, gameVersion + "_" + platform + "_manifest.xml");
             m_GameVersion = gameVersion;
             m_Platform = platform;
 
@@ -214,13 +214,13 @@ namespace Shared.Helpers
                 File.Delete(m_ReferenceFile);
             }
 
-            var url = s_ManifestUrl;
+            string url;
             if (m_UsingTestEnv)
                 url = Path.Combine(s_ManifestUrl, "test", m_GameVersion, $"{m_Platform}.xml");
             else
                 url = Path.Combine(s_ManifestUrl, m_GameVersion, $"{m_Platform}.xml");
 
-            Shared.Helpers.WebHelpers.DownloadFile(url, m_ReferenceFile, 10000);
+            WebHelpers.DownloadFile(url, m_ReferenceFile, 10000);
 
             if (!File.Exists(m_ReferenceFile))
             {
