@@ -12,15 +12,15 @@ namespace Shared.Helpers
 
         public static string GetGameVersion(Preferences prefs)
         {
-	        // The config is loaded outside the try, so failures here reach the caller.
-	        LauncherConfig launcherConfig = LauncherConfig.LoadConfig("launcher.cfg");
+            // The config is loaded outside the try, so failures here reach the caller.
+            LauncherConfig launcherConfig = LauncherConfig.LoadConfig(LauncherConfig.DEFAULT_CONFIG);
 
             // Only dos2 has several editions; any other game uses its single path.
             try
             {
                 // Games other than dos2 use the first configured path. An empty Paths makes First
                 // throw, and the version falls back below.
-                if (launcherConfig.Game != "dos2")
+                if (launcherConfig.Game != LauncherConfig.GAME_DOS2)
                 {
                     var path = launcherConfig.Paths.First();
                     return FileHelper.GetExeVersionString(path.Value);
@@ -29,11 +29,11 @@ namespace Shared.Helpers
                 switch (prefs.DefaultEdition)
                 {
                     case eEdition.Definitive:
-                        return FileHelper.GetExeVersionString(launcherConfig.Paths["definitive"]);
+                        return FileHelper.GetExeVersionString(launcherConfig.Paths[LauncherConfig.EDITION_DEFINITIVE]);
                     case eEdition.Classic:
-                        return FileHelper.GetExeVersionString(launcherConfig.Paths["classic"]);
+                        return FileHelper.GetExeVersionString(launcherConfig.Paths[LauncherConfig.EDITION_CLASSIC]);
                     default:
-                        return FileHelper.GetExeVersionString(launcherConfig.Paths["definitive"]);
+                        return FileHelper.GetExeVersionString(launcherConfig.Paths[LauncherConfig.EDITION_DEFINITIVE]);
                 }
             }
             catch (Exception ex)
@@ -46,13 +46,13 @@ namespace Shared.Helpers
 
         public static string GetDumpVersion(string dumpPath)
         {
-            var launcherConfig = LauncherConfig.LoadConfig("launcher.cfg");
+            var launcherConfig = LauncherConfig.LoadConfig(LauncherConfig.DEFAULT_CONFIG);
 
             try
             {
                 string exePattern = "bg3.*\\.exe";
                 // Every game except bg3 is matched by the EoCApp executable name.
-                if (launcherConfig.Game != "bg3")
+                if (launcherConfig.Game != LauncherConfig.GAME_BG3)
                 {
                     exePattern = "EoCApp.*\\.exe";
                 }
@@ -71,7 +71,7 @@ namespace Shared.Helpers
                     {
                         switch (launcherConfig.Game)
                         {
-                            case "bg3":
+                            case LauncherConfig.GAME_BG3:
                                 // Takes the three parts after a leading "4." in the file version.
                                 // If there is no match the groups are empty and pad to zeros.
                                 Regex regex = new Regex(@"4\.([0-9]+)\.([0-9]+)\.([0-9]+)", RegexOptions.Compiled);
@@ -86,7 +86,7 @@ namespace Shared.Helpers
                                 {
                                     while (str.Length < count)
                                     {
-                                        str = 0.ToString() + str;
+                                        str = "0" + str;
                                     }
                                 };
 
@@ -96,8 +96,8 @@ namespace Shared.Helpers
                                 toLen(ref arr[2], 3);
 
                                 return "4.1.1." + arr[0] + arr[1] + arr[2];
-                            case "dos":
-                            case "dos2":
+                            case LauncherConfig.GAME_DOS:
+                            case LauncherConfig.GAME_DOS2:
                             default:
                                 return exeModule.FileVersion;
                         }

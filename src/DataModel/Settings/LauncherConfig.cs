@@ -5,11 +5,11 @@ using Shared.Helpers;
 
 namespace Shared.DataModel.Settings
 {
-/// <summary>
-/// Read with Newtonsoft directly, not through DataModelIO. Constructor defaults stay for anything
-/// the file leaves out.
-/// </summary>
-public class LauncherConfig
+    /// <summary>
+    /// Read with Newtonsoft directly, not through DataModelIO. Constructor defaults stay for anything
+    /// the file leaves out.
+    /// </summary>
+    public class LauncherConfig
     {
         public string Game { get; set; }
         public Dictionary<string, string> Paths { get; set; }
